@@ -1,0 +1,109 @@
+[assembly: Xunit.CollectionBehavior( DisableTestParallelization = true )]
+
+namespace MD5Viewer.Tests
+{
+    using System;
+    using System.Drawing;
+    using System.IO;
+    using System.Threading;
+    using System.Windows.Forms;
+    using Microsoft.DirectX.Direct3D;
+    using Xunit;
+
+    /// <summary>
+    /// The viewer's jobs, run on this thread's message loop as the program runs them.
+    /// </summary>
+    public class ViewerTests
+    {
+        /// <summary>
+        /// Runs this thread's message loop until done holds or milliseconds pass.
+        /// </summary>
+        private static void Pump( int milliseconds, Func<bool> done )
+        {
+            DateTime end = DateTime.Now.AddMilliseconds( milliseconds );
+            while( !done() && DateTime.Now < end )
+            {
+                Application.DoEvents();
+                Thread.Sleep( 10 );
+            }
+        }
+
+        private static Mesh MeshOf( DisplayCanvas form, int mesh )
+        {
+            return ( Mesh )Sample.Field<Model>( form, "m_oModel" ).Meshes[ mesh ];
+        }
+
+        private static string LabelOf( DisplayCanvas form )
+        {
+            return Sample.Field<Label>( form, "labelFile" ).Text;
+        }
+
+        [Fact]
+        public void CommandLineModel_LoadsOnShow_WithTheConfiguredBase_AndIsDrawnTurning()
+        {
+            DisplayCanvas form = new DisplayCanvas( Sample.File );
+            form.Show();
+            Panel panel = Sample.Field<Panel>( form, "panelDisplay" );
+            Pump( 5000, delegate { return panel.BackgroundImage != null; } );
+
+            Assert.Equal( "sample.md5mesh", LabelOf( form ) );
+            // The basePath of App.config, which the test host reads too.
+            Assert.Equal( "./base/textures/sample.bmp", MeshOf( form, 0 ).Shader );
+            Assert.NotNull( MeshOf( form, 1 ).VertexBuffer );
+            Bitmap frame = ( Bitmap )panel.BackgroundImage;
+            int outline = 0;
+            for( int x = 0; x < frame.Width; x++ )
+            {
+                for( int y = 0; y < frame.Height; y++ )
+                {
+                    if( frame.GetPixel( x, y ).ToArgb() != Color.Tomato.ToArgb() ) { outline++; }
+                }
+            }
+            Assert.InRange( outline, 50, frame.Width * frame.Height / 10 );
+
+            // Closing while it renders ends cleanly; then the render thread is stopped.
+            form.Close();
+            Pump( 100, delegate { return false; } );
+            form.UnloadModel();
+        }
+
+        [Fact]
+        public void BaseFolder_ReplacesTheShaderPrefix_AndTheTextureFoundThereLoads()
+        {
+            using( DisplayCanvas form = new DisplayCanvas( Sample.File, Sample.BasePath ) )
+            {
+                form.Show();
+
+                Assert.Equal( Sample.BasePath + "/base/textures/sample.bmp", MeshOf( form, 0 ).Shader );
+                Assert.NotNull( MeshOf( form, 0 ).Texture );
+                // The second mesh's texture is not in the base folder.
+                Assert.Null( MeshOf( form, 1 ).Texture );
+                form.UnloadModel();
+            }
+        }
+
+        [Fact]
+        public void UndecodableTexture_LeavesTheMeshUntextured()
+        {
+            string basePath = Path.Combine( Path.GetTempPath(), Path.GetRandomFileName() );
+            Directory.CreateDirectory( Path.Combine( basePath, "base/textures" ) );
+            File.WriteAllText( Path.Combine( basePath, "base/textures/sample.bmp" ), "not an image" );
+            try
+            {
+                Model model = new Model( Sample.File, basePath );
+                using( Panel panel = new Panel() )
+                {
+                    model.LoadTextures( new Device( 0, DeviceType.Hardware, panel,
+                        CreateFlags.HardwareVertexProcessing, new PresentParameters() ) );
+                }
+
+                Assert.True( File.Exists( ( ( Mesh )model.Meshes[ 0 ] ).Shader ) );
+                Assert.Null( ( ( Mesh )model.Meshes[ 0 ] ).Texture );
+            }
+            finally
+            {
+                Directory.Delete( basePath, true );
+            }
+        }
+    }
+}
