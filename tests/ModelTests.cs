@@ -40,6 +40,44 @@ namespace MD5Viewer.Tests
         }
 
         [Fact]
+        public void Parser_LinksBonesByName_StoresMeshesByOrdinal_FlipsV_FindsWeightBonesByOrdinal()
+        {
+            Model model = new Model( Sample.File, "/models" );
+            Mesh first = ( Mesh )model.Meshes[ 0 ];
+
+            Assert.Equal( "arm", model.RootBone.FindBone( "hand" ).Parent.Name );
+            Assert.Same( model.RootBone, model.RootBone.FindBone( "arm" ).Parent );
+            // "mesh 1" comes first in the file.
+            Assert.Equal( 5, first.Vertices.Count );
+            Assert.Equal( 1, ( ( Mesh )model.Meshes[ 1 ] ).Ordinal );
+            Assert.Equal( "/models/base/textures/sample.bmp", first.Shader );
+            Assert.Equal( 0.5f, first.GetVertex( 2 ).Texture.X );
+            Assert.Equal( 0.75f, first.GetVertex( 2 ).Texture.Y );
+            Assert.Equal( 3, first.GetVertex( 3 ).WeightIndex );
+            Assert.Equal( 2, first.GetVertex( 3 ).WeightCount );
+            Assert.Same( model.RootBone.FindBone( "arm" ), ( ( Weight )first.Weights[ 2 ] ).Bone );
+            Assert.Equal( 0.5f, ( ( Weight )first.Weights[ 3 ] ).T );
+        }
+
+        [Fact]
+        public void Parser_StopsBeforeTheSkeleton_WhenTheHeaderIsNotExactlyMD5Version6()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText( file, File.ReadAllText( Sample.File ).Replace( "MD5Version 6", "MD5Version 6 " ) );
+            try
+            {
+                Model model = new Model( file, Sample.BasePath );
+
+                Assert.Null( model.RootBone );
+                Assert.Throws<System.ArgumentNullException>( () => model.Meshes );
+            }
+            finally
+            {
+                File.Delete( file );
+            }
+        }
+
+        [Fact]
         public void Calculate_SkinsThroughBindMatrices_AndNormalisesTheSumOfFaceNormals()
         {
             Model model = new Model( Sample.File, Sample.BasePath );
@@ -54,6 +92,29 @@ namespace MD5Viewer.Tests
             AssertVector( 0, 0, 1, VertexOf( model, 0, 2 ).Normal );
             // vertex 4 is on no triangle
             AssertVector( 0, 0, 0, VertexOf( model, 0, 4 ).Normal );
+        }
+
+        [Fact]
+        public void CreateVertexBuffers_WritesThreeVerticesATriangle_InTriangleOrder()
+        {
+            Model model = new Model( Sample.File, Sample.BasePath );
+            using( Panel panel = new Panel() )
+            {
+                model.CreateVertexBuffers( new Device( 0, DeviceType.Hardware, panel,
+                    CreateFlags.HardwareVertexProcessing, new PresentParameters() ) );
+            }
+            Mesh mesh = ( Mesh )model.Meshes[ 0 ];
+            CustomVertex.PositionNormalTextured[] vs =
+                ( CustomVertex.PositionNormalTextured[] )mesh.VertexBuffer.Lock( 0, LockFlags.None );
+
+            // triangle 1 is "0 3 1"
+            Assert.Equal( 6, vs.Length );
+            AssertVector( -30, 0, 0, new Vector3( vs[ 3 ].X, vs[ 3 ].Y, vs[ 3 ].Z ) );
+            AssertVector( 0, 0, 30, new Vector3( vs[ 4 ].X, vs[ 4 ].Y, vs[ 4 ].Z ) );
+            AssertVector( 0, 1, 0, new Vector3( vs[ 4 ].Nx, vs[ 4 ].Ny, vs[ 4 ].Nz ) );
+            Assert.Equal( 0.5f, vs[ 4 ].Tu );
+            Assert.Equal( 0.0f, vs[ 4 ].Tv );
+            AssertVector( 30, 0, 0, new Vector3( vs[ 5 ].X, vs[ 5 ].Y, vs[ 5 ].Z ) );
         }
     }
 }

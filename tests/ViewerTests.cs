@@ -5,6 +5,7 @@ namespace MD5Viewer.Tests
     using System;
     using System.Drawing;
     using System.IO;
+    using System.Reflection;
     using System.Threading;
     using System.Windows.Forms;
     using Microsoft.DirectX.Direct3D;
@@ -15,6 +16,10 @@ namespace MD5Viewer.Tests
     /// </summary>
     public class ViewerTests
     {
+        private const string NoFile = "[no file loaded]";
+
+        private static readonly string Missing = Path.Combine( Sample.BasePath, "missing" );
+
         /// <summary>
         /// Runs this thread's message loop until done holds or milliseconds pass.
         /// </summary>
@@ -28,6 +33,31 @@ namespace MD5Viewer.Tests
             }
         }
 
+        /// <summary>
+        /// Clicks the link's handler, and the button named accept of the dialog it opens.
+        /// </summary>
+        private static void ClickLinkAndAccept( DisplayCanvas form, string link, string accept )
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 50;
+            timer.Tick += delegate
+            {
+                Form dialog = Application.OpenForms[ Application.OpenForms.Count - 1 ];
+                foreach( Control c in dialog.Controls )
+                {
+                    if( c is Button && c.Text == accept )
+                    {
+                        timer.Dispose();
+                        ( ( Button )c ).PerformClick();
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+            typeof( DisplayCanvas ).GetMethod( link + "_LinkClicked", BindingFlags.Instance | BindingFlags.NonPublic )
+                .Invoke( form, new object[] { null, null } );
+        }
+
         private static Mesh MeshOf( DisplayCanvas form, int mesh )
         {
             return ( Mesh )Sample.Field<Model>( form, "m_oModel" ).Meshes[ mesh ];
@@ -36,6 +66,33 @@ namespace MD5Viewer.Tests
         private static string LabelOf( DisplayCanvas form )
         {
             return Sample.Field<Label>( form, "labelFile" ).Text;
+        }
+
+        [Fact]
+        public void Main_OpensTheEmptyViewer_WhenTheArgumentsDoNotCheckOut()
+        {
+            string[][] argSets = { new string[ 0 ], new string[] { Missing },
+                new string[] { Sample.File, Missing } };
+            foreach( string[] args in argSets )
+            {
+                DisplayCanvas shown = null;
+                string label = null;
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+                timer.Interval = 50;
+                timer.Tick += delegate
+                {
+                    timer.Dispose();
+                    shown = ( DisplayCanvas )Application.OpenForms[ 0 ];
+                    label = LabelOf( shown );
+                    shown.Close();
+                };
+                timer.Start();
+
+                Entry.Main( args );
+
+                Assert.Equal( NoFile, label );
+                Assert.Null( Sample.Field<Model>( shown, "m_oModel" ) );
+            }
         }
 
         [Fact]
@@ -103,6 +160,52 @@ namespace MD5Viewer.Tests
             finally
             {
                 Directory.Delete( basePath, true );
+            }
+        }
+
+        [Fact]
+        public void Browse_StopsAndReleasesTheShownModel_ThenLoadsTheChosenFile()
+        {
+            using( DisplayCanvas form = new DisplayCanvas( Sample.File ) )
+            {
+                form.Show();
+                Model first = Sample.Field<Model>( form, "m_oModel" );
+                Thread firstWorker = Sample.Field<Thread>( form, "m_tWorker" );
+                Sample.Field<OpenFileDialog>( form, "openFileDialog" ).FileName = Sample.File;
+
+                ClickLinkAndAccept( form, "linkBrowse", "Open" );
+
+                Assert.False( firstWorker.IsAlive );
+                Assert.NotSame( first, Sample.Field<Model>( form, "m_oModel" ) );
+                Assert.True( Sample.Field<Thread>( form, "m_tWorker" ).IsAlive );
+                Assert.Equal( "sample.md5mesh", LabelOf( form ) );
+
+                form.UnloadModel();
+                Assert.Null( Sample.Field<Model>( form, "m_oModel" ) );
+                Assert.Null( Sample.Field<Thread>( form, "m_tWorker" ) );
+                Assert.Equal( NoFile, LabelOf( form ) );
+
+                Assert.False( form.LoadModel( Missing ) );
+                Assert.Null( Sample.Field<Model>( form, "m_oModel" ) );
+                Assert.Equal( NoFile, LabelOf( form ) );
+            }
+        }
+
+        [Fact]
+        public void SetBase_TakesEffectOnTheNextLoad_NotOnTheShownModel()
+        {
+            using( DisplayCanvas form = new DisplayCanvas( Sample.File ) )
+            {
+                form.Show();
+                Sample.Field<FolderBrowserDialog>( form, "folderBrowserDialog" ).SelectedPath = Sample.BasePath;
+
+                ClickLinkAndAccept( form, "linkSetBase", "OK" );
+
+                Assert.Null( MeshOf( form, 0 ).Texture );
+                form.UnloadModel();
+                Assert.True( form.LoadModel( Sample.File ) );
+                Assert.NotNull( MeshOf( form, 0 ).Texture );
+                form.UnloadModel();
             }
         }
     }
