@@ -152,18 +152,16 @@ namespace Microsoft.DirectX.Direct3D
         public void Present()
         {
             Bitmap frame = ( Bitmap )this.m_oBackBuffer.Clone();
+            bool posted;
             lock( this.m_oPresentLock )
             {
                 // A frame the UI thread has not taken yet is replaced; the call it was posted with
                 // shows this one instead.
-                if( this.m_oPresented != null )
-                {
-                    this.m_oPresented.Dispose();
-                    this.m_oPresented = frame;
-                    return;
-                }
+                posted = this.m_oPresented != null;
+                if( posted ) { this.m_oPresented.Dispose(); }
                 this.m_oPresented = frame;
             }
+            if( posted ) { return; }
 
             try
             {
