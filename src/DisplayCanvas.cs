@@ -73,6 +73,8 @@ namespace MD5Viewer
             if( disposing )
             {
                 if( components != null ) { components.Dispose(); }
+                // the render thread reads m_oModel every frame
+                StopRender();
             }
 
             // dispose loaded model data
@@ -199,7 +201,8 @@ namespace MD5Viewer
             m_bRendering = false;
             // Waits at most one second; if the thread has not exited the device is still disposed
             // under it.
-            m_tWorker.Join( 1000 );
+            // No worker runs when SetupRender failed after creating the device.
+            if( m_tWorker != null ) { m_tWorker.Join( 1000 ); }
             m_tWorker = null;
 
             m_oDevice.Dispose();
@@ -254,7 +257,7 @@ namespace MD5Viewer
 
                 // set model rotation
                 m_oDevice.Transform.World = Matrix.RotationYawPitchRoll(
-                    0.0f, 180.0f, Environment.TickCount / 1000.0f
+                    0.0f, ( float )Math.PI, Environment.TickCount / 1000.0f
                 );
                 // Camera sits 230 units back and 80 units up, looking at the origin with +Y up.
                 m_oDevice.Transform.View = Matrix.LookAtLH(

@@ -41,12 +41,14 @@ namespace MD5Viewer
             Dispose( true );
         }
         /// <summary>
-        /// No unmanaged or DirectX resources are released here; only finalization is suppressed.
+        /// Releases the vertex buffer and texture when called by Dispose().
         /// </summary>
         protected virtual void Dispose( bool disposing )
         {
             if( disposing )
             {
+                if( m_vbMesh != null ) { m_vbMesh.Dispose(); }
+                if( m_oTexture != null ) { m_oTexture.Dispose(); }
                 // prevent double finalization
                 GC.SuppressFinalize( this );
             }
@@ -393,10 +395,14 @@ namespace MD5Viewer
         /// </summary>
         internal void Draw( Device device )
         {
-            // With no texture of its own, the mesh draws with whatever texture stage 0 last held.
+            // With no texture of its own, the mesh clears stage 0 and draws untextured.
             if( this.m_oTexture != null )
             {
                 device.SetTexture( 0, this.m_oTexture );
+            }
+            else
+            {
+                device.SetTexture( 0, null );
             }
 
             device.SetStreamSource( 0, this.m_vbMesh ,0);

@@ -8,7 +8,7 @@ namespace MD5Viewer
 {
 	/// <summary>
 	/// Loads the whole file in the constructor. If the header is not "MD5Version 6", parsing stops
-	/// early and no mesh array is allocated.
+	/// early and the model has no meshes.
 	/// </summary>
 	public class Model : IDisposable
 	{
@@ -16,7 +16,7 @@ namespace MD5Viewer
 		private const String C_MD5Version = "MD5Version 6";
 		private String m_szFile				= null;
 		private Bone	  m_oRootBone			= null;
-		private Mesh[] m_aMeshes		= null;
+		private Mesh[] m_aMeshes		= new Mesh[0];
 		#endregion
 
 		#region Constructor/Finalizer
@@ -53,7 +53,11 @@ namespace MD5Viewer
 		protected virtual void Dispose(bool disposing)
 		{
 			if(disposing)
+			{
+				for(int i=0; i<m_aMeshes.Length; i++)
+					m_aMeshes[i].Dispose();
 				GC.SuppressFinalize(this);
+			}
 		}
 		#endregion
 
@@ -284,7 +288,7 @@ namespace MD5Viewer
 					}
 					case "}":
 						// The mesh is stored by its own ordinal, not by read order. Ordinals must
-						// be unique and below numMeshes, because every slot is used below.
+						// be unique and below numMeshes; slots left empty are dropped below.
 						m_aMeshes[oMesh.Ordinal] = oMesh;
 						oMesh = null;
 						iMeshesRead++;
@@ -293,6 +297,8 @@ namespace MD5Viewer
 			}
 			
 			reader.Close();
+			// A file that ends before all its meshes are closed keeps only the meshes read.
+			m_aMeshes = Array.FindAll(m_aMeshes, delegate(Mesh m) { return m != null; });
 			// Calculate the mesh normals
 			for(int i=0; i<m_aMeshes.Length; i++)
 			{

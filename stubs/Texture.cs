@@ -16,6 +16,11 @@ namespace Microsoft.DirectX.Direct3D
         {
             this.m_oImage = image;
         }
+
+        public void Dispose()
+        {
+            this.m_oImage.Dispose();
+        }
     }
 
     /// <summary>

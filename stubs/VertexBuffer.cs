@@ -35,6 +35,14 @@ namespace Microsoft.DirectX.Direct3D
         public void Unlock()
         {
         }
+
+        /// <summary>
+        /// Releases the vertices; Lock gives null after this.
+        /// </summary>
+        public void Dispose()
+        {
+            this.m_aVertices = null;
+        }
     }
 
     /// <summary>

@@ -60,16 +60,23 @@ namespace MD5Viewer.Tests
         }
 
         [Fact]
-        public void Parser_StopsBeforeTheSkeleton_WhenTheHeaderIsNotExactlyMD5Version6()
+        public void Parser_StopsBeforeTheSkeleton_WhenTheHeaderIsNotExactlyMD5Version6_AndKeepsTheMeshesReadBeforeTheEnd()
         {
             string file = Path.GetTempFileName();
-            File.WriteAllText( file, File.ReadAllText( Sample.File ).Replace( "MD5Version 6", "MD5Version 6 " ) );
+            string text = File.ReadAllText( Sample.File );
+            File.WriteAllText( file, text.Replace( "MD5Version 6", "MD5Version 6 " ) );
             try
             {
                 Model model = new Model( file, Sample.BasePath );
 
                 Assert.Null( model.RootBone );
-                Assert.Throws<System.ArgumentNullException>( () => model.Meshes );
+                Assert.Empty( model.Meshes );
+
+                // The file ends inside "mesh 0", the second of the two meshes it declares.
+                File.WriteAllText( file, text.Substring( 0, text.IndexOf( "numverts 5" ) ) );
+                model = new Model( file, Sample.BasePath );
+
+                Assert.Equal( 1, ( ( Mesh )Assert.Single( model.Meshes ) ).Ordinal );
             }
             finally
             {

@@ -118,10 +118,10 @@ namespace MD5Viewer.Tests
             }
             Assert.InRange( outline, 50, frame.Width * frame.Height / 10 );
 
-            // Closing while it renders ends cleanly; then the render thread is stopped.
+            // Closing while it renders stops the render thread before the model is released.
+            Thread worker = Sample.Field<Thread>( form, "m_tWorker" );
             form.Close();
-            Pump( 100, delegate { return false; } );
-            form.UnloadModel();
+            Assert.False( worker.IsAlive );
         }
 
         [Fact]
@@ -171,11 +171,13 @@ namespace MD5Viewer.Tests
                 form.Show();
                 Model first = Sample.Field<Model>( form, "m_oModel" );
                 Thread firstWorker = Sample.Field<Thread>( form, "m_tWorker" );
+                VertexBuffer firstBuffer = MeshOf( form, 0 ).VertexBuffer;
                 Sample.Field<OpenFileDialog>( form, "openFileDialog" ).FileName = Sample.File;
 
                 ClickLinkAndAccept( form, "linkBrowse", "Open" );
 
                 Assert.False( firstWorker.IsAlive );
+                Assert.Null( firstBuffer.Lock( 0, LockFlags.None ) );
                 Assert.NotSame( first, Sample.Field<Model>( form, "m_oModel" ) );
                 Assert.True( Sample.Field<Thread>( form, "m_tWorker" ).IsAlive );
                 Assert.Equal( "sample.md5mesh", LabelOf( form ) );
