@@ -283,20 +283,20 @@ namespace MD5Viewer
             for( int i = 0; i < this.m_aVertices.Length; i++ )
             {
                 Vertex v = this.m_aVertices[ i ];
-                Vector3 __normal = v.Normal;
+                Vector3 normal = v.Normal;
                 float dist = ( float )( Math.Sqrt(
-                    ( __normal.X * __normal.X ) +
-                    ( __normal.Y * __normal.Y ) +
-                    ( __normal.Z * __normal.Z ) ) );
+                    ( normal.X * normal.X ) +
+                    ( normal.Y * normal.Y ) +
+                    ( normal.Z * normal.Z ) ) );
                 // A zero-length normal, from an unused vertex or degenerate faces, is left as zero
                 // rather than dividing by zero.
                 if( dist > 0.0f )
                 {
-                    __normal.X /= dist;
-                    __normal.Y /= dist;
-                    __normal.Z /= dist;
+                    normal.X /= dist;
+                    normal.Y /= dist;
+                    normal.Z /= dist;
                 }
-                v.Normal = __normal;
+                v.Normal = normal;
             }
         }
 
