@@ -231,7 +231,7 @@ namespace MD5Viewer
 
 			while(iMeshesRead < numMeshes && (szLine = ReadLineTrimWhitespace(reader))!=null)
 			{
-				string[] vars = szLine.Split((char)' ');
+				string[] vars = szLine.Split(' ');
 
 				switch(vars[0])
 				{
