@@ -396,14 +396,7 @@ namespace MD5Viewer
         internal void Draw( Device device )
         {
             // With no texture of its own, the mesh clears stage 0 and draws untextured.
-            if( this.m_oTexture != null )
-            {
-                device.SetTexture( 0, this.m_oTexture );
-            }
-            else
-            {
-                device.SetTexture( 0, null );
-            }
+            device.SetTexture( 0, this.m_oTexture );
 
             device.SetStreamSource( 0, this.m_vbMesh ,0);
             device.VertexFormat = CustomVertex.PositionNormalTextured.Format;
